@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Placeholder component; its methods are empty and nothing shown calls Appear.
+/// </summary>
+public class Customer : MonoBehaviour
+{
+    void Appear()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
