@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Placeholder component; its methods are empty and nothing shown calls Appear.
+/// Placeholder component; its methods are empty and nothing calls Appear.
 /// </summary>
 public class Customer : MonoBehaviour
 {
