@@ -99,12 +99,12 @@ public class DuctTape : MonoBehaviour
         }
 
         // search for first edge
-        Vector3 a = firstPlane.ClosestPointOnPlane(worldPointB) - worldPointA;
+        Vector3 firstSearchDirection = firstPlane.ClosestPointOnPlane(worldPointB) - worldPointA;
         RaycastHit lastHit = new RaycastHit();
         // With the default step of 0.004, the walk covers at most 0.4 units, so farther edges are
         // not reached.
         for(int i = 0; i<100; i++) {
-            Vector3 pos = worldPointA + a.normalized * i * edgeDetectionStep;
+            Vector3 pos = worldPointA + firstSearchDirection.normalized * i * edgeDetectionStep;
             RaycastHit hit = ObjectRaycast(pos, -worldNormalA, ObjectController.singleton.ductTapeDistance + 0.01f);
             Debug.DrawLine(pos, pos - worldNormalA * (ObjectController.singleton.ductTapeDistance + 0.01f), Color.magenta);
             // Stops where the downward ray misses or the face normal differs by more than one
@@ -127,10 +127,10 @@ public class DuctTape : MonoBehaviour
         }
 
         // search for second edge
-        Vector3 b = secondPlane.ClosestPointOnPlane(worldPointA) - worldPointB;
+        Vector3 secondSearchDirection = secondPlane.ClosestPointOnPlane(worldPointA) - worldPointB;
         lastHit = new RaycastHit();
         for(int i = 0; i<100; i++) {
-            Vector3 pos = worldPointB + b.normalized * i * edgeDetectionStep;
+            Vector3 pos = worldPointB + secondSearchDirection.normalized * i * edgeDetectionStep;
             RaycastHit hit = ObjectRaycast(pos, -worldNormalB, ObjectController.singleton.ductTapeDistance + 0.01f);
             Debug.DrawLine(pos, pos - worldNormalB * (ObjectController.singleton.ductTapeDistance + 0.01f), Color.yellow);
             if(hit.collider == null || Vector3.Angle(hit.normal, worldNormalB) > 1){
